@@ -229,8 +229,8 @@ namespace SystemBuilder
         }
 
         /// <summary>
-        /// Returns 0 on success, the HRESULT for COM failures, and -1 for other exceptions with a
-        /// non-zero HResult. Each call also marks activity for the idle loop. A non-empty path
+        /// Returns 0 on success, the HRESULT for COM failures, and -1 for other exceptions.
+        /// Each call also marks activity for the idle loop. A non-empty path
         /// loads that system first and sets the pool to its parent folder, e.g. C:\Systems\Sys1
         /// gives pool C:\Systems.
         /// </summary>
@@ -252,9 +252,9 @@ namespace SystemBuilder
             {
                 return e.HResult;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                return e.HResult == 0 ? e.HResult : -1;
+                return -1;
             }
             return 0;
         }

@@ -56,14 +56,8 @@ namespace SystemBuilder
                 // options changed after the last explicit write.
                 if (_systemXmlUpdated)
                 {
-                    // A failing final write is ignored and the method still returns 0.
-                    try
-                    {
-                        _robInstallSystem.SetSystemOptions(_systemOptionsXml);
-                    }
-                    catch
-                    {
-                    }
+                    // A failing final write fails the build, as any other failure does.
+                    _robInstallSystem.SetSystemOptions(_systemOptionsXml);
                 }
 
                 return 0;
@@ -238,15 +232,8 @@ namespace SystemBuilder
             node.InnerText = val;
             nav.MoveToRoot();
             string elementXPath = elementName;
-            System.Xml.XmlNode elem = null;
-            try
-            {
-                // An invalid XPath is swallowed here and leaves elem null.
-                elem = xmlDoc.SelectSingleNode(elementXPath);
-            }
-            catch (Exception)
-            {
-            }
+            // An invalid XPath throws here.
+            System.Xml.XmlNode elem = xmlDoc.SelectSingleNode(elementXPath);
             System.Xml.XmlNodeList nodes = elem.ChildNodes;
             System.Xml.XmlNode replaceNode = null;
             // If there are several Selected children, the last one is replaced.
