@@ -173,16 +173,16 @@ namespace SystemBuilder
             // the highest drive and control module signatures in drive and control output parameters
             // even signatures i driveModule, uneven control modules
             summarySignature += ",";
-            int index_ = 0, prevIndex = 0;
+            int index = 0, prevIndex = 0;
             while (true)
             {
-                index_ = summarySignature.IndexOf(',', prevIndex);
-                if (index_ < 0)
+                index = summarySignature.IndexOf(',', prevIndex);
+                if (index < 0)
                 {
                     break;
                 }
                 // Convert.ToInt32 throws FormatException on an entry that is not a number.
-                Int32 subSignature = Convert.ToInt32(summarySignature.Substring(prevIndex, index_ - prevIndex));
+                Int32 subSignature = Convert.ToInt32(summarySignature.Substring(prevIndex, index - prevIndex));
                 Int32 modulo;
                 Math.DivRem(subSignature, 2, out modulo);
                 // Even signatures are drive module signatures and odd ones are control module
@@ -196,7 +196,7 @@ namespace SystemBuilder
                 {
                     ControlModuleSignature = subSignature;
                 }
-                prevIndex = index_ + 1;
+                prevIndex = index + 1;
             }
         }
 
@@ -227,13 +227,10 @@ namespace SystemBuilder
             xmlDoc.LoadXml(_systemOptionsXml);
 
 
-            System.Xml.XPath.XPathNavigator nav = xmlDoc.CreateNavigator();
             System.Xml.XmlNode node = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "Selected", "");
             node.InnerText = val;
-            nav.MoveToRoot();
-            string elementXPath = elementName;
             // An invalid XPath throws here.
-            System.Xml.XmlNode elem = xmlDoc.SelectSingleNode(elementXPath);
+            System.Xml.XmlNode elem = xmlDoc.SelectSingleNode(elementName);
             System.Xml.XmlNodeList nodes = elem.ChildNodes;
             System.Xml.XmlNode replaceNode = null;
             // If there are several Selected children, the last one is replaced.
@@ -259,16 +256,9 @@ namespace SystemBuilder
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             xmlDoc.LoadXml(_systemOptionsXml);
 
-
-            System.Xml.XPath.XPathNavigator nav = xmlDoc.CreateNavigator();
-            System.Xml.XmlNode node = xmlDoc.CreateNode(System.Xml.XmlNodeType.Element, "Selected", "");
-            node.InnerText = "0";
-            nav.MoveToRoot();
-            string elementXPath = elementName;
-
             // Sets every Selected element anywhere under each matched node to "0"; an expression
             // that matches nothing changes nothing.
-            ReplaceNodeRec(xmlDoc.SelectNodes(elementXPath));
+            ReplaceNodeRec(xmlDoc.SelectNodes(elementName));
 
             _systemOptionsXml = xmlDoc.InnerXml;
             _systemXmlUpdated = true;
