@@ -13,7 +13,7 @@ using System.Windows.Forms;
 namespace SystemBuilder
 {
     /// <summary>
-    /// One call at a time is processed on a service instance. Exceptions that escape DoStuff reach
+    /// One call at a time is processed on a service instance. Exceptions that escape Execute reach
     /// the client as fault details.
     /// </summary>
     [ServiceBehavior(IncludeExceptionDetailInFaults = true, ConcurrencyMode = ConcurrencyMode.Single)]
@@ -75,7 +75,7 @@ namespace SystemBuilder
         public int CreateSystem(string systemPath, string key, string robotWarePath)
         {
             // A null path means no system is loaded before the action runs.
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 _robInstallSystem.CreateSystem(systemPath, key, robotWarePath);
             });
@@ -83,7 +83,7 @@ namespace SystemBuilder
 
         public int CreateSystemFromBackup(string systemPath, string backupPath, string robotWarePath, string[] additionalOptions)
         {
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 // The options are joined with ';' and their count is passed separately. An empty
                 // array sends "" and 0.
@@ -94,7 +94,7 @@ namespace SystemBuilder
 
         public int CopySystem(string systemPath, string newPath)
         {
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 _robInstallSystempool.CopySystem(systemPath, newPath);
             });
@@ -104,9 +104,9 @@ namespace SystemBuilder
         {
             // A lambda cannot assign an out parameter, so the key is captured here. It stays null
             // if the action fails before GetVCKey.
-            string tmp = null;
+            string virtualKey = null;
             _keepAlive = true;
-            int returnCode = DoStuff(null, () =>
+            int returnCode = Execute(null, () =>
             {
                 _robInstallMedia.InitMedia(robotWarePath);
                 ((IRobInstallMedia2)_robInstallMedia).GetRWProgramSignatureNr2(keyType, paint ? RobInstallOwner.isPaint : RobInstallOwner.isRobot, out string signatures, out uint count);
@@ -116,15 +116,15 @@ namespace SystemBuilder
                 // as a non-zero return code.
                 ushort last = signatures.Split(new char[] { ',' })
                     .Select(s => ushort.Parse(s)).Where(n => (1 - (n % 2)) == (int)keyType).OrderBy(n => n).Last();
-                _robInstallMedia.GetVCKey(last, paint ? RobInstallOwner.isPaint : RobInstallOwner.isRobot, out tmp);
+                _robInstallMedia.GetVCKey(last, paint ? RobInstallOwner.isPaint : RobInstallOwner.isRobot, out virtualKey);
             });
-            key = tmp;
+            key = virtualKey;
             return returnCode;
         }
 
         public int AddDriveModule(string systemPath, string key, ushort moduleNumber)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.AddDriveModule(key, moduleNumber);
             });
@@ -132,7 +132,7 @@ namespace SystemBuilder
 
         public int RemoveDriveModule(string systemPath, ushort moduleNumber)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.RemoveDriveModule(moduleNumber);
             });
@@ -140,7 +140,7 @@ namespace SystemBuilder
 
         public int GetSystemOptions(string systemPath, string optionsFile)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.GetSystemOptions(out string systemOptions);
                 File.WriteAllText(optionsFile, systemOptions);
@@ -149,7 +149,7 @@ namespace SystemBuilder
 
         public int SetSystemOptions(string systemPath, string optionsFile)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.SetSystemOptions(File.ReadAllText(optionsFile));
             });
@@ -157,7 +157,7 @@ namespace SystemBuilder
 
         public int SetProgramPath(string systemPath, RobInstallProgramType programType, string programName, string programPath)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.SetProgramPath(programType, programName, programPath);
             });
@@ -170,7 +170,7 @@ namespace SystemBuilder
             uint signatureNo = 0;
             string programName = null;
 
-            int returnCode = DoStuff(null, () =>
+            int returnCode = Execute(null, () =>
             {
                 _robInstallSystem.GetKeystringInfo(key, ref serialNo, ref signatureNo, ref programName);
             });
@@ -182,7 +182,7 @@ namespace SystemBuilder
 
         public int AddAdditionalOption(string systemPath, string key, string programPath)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.AddAdditionalOption(key, programPath);
             });
@@ -190,7 +190,7 @@ namespace SystemBuilder
 
         public int RemoveAdditionalOption(string systemPath, string programName)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.RemoveAdditionalOption(programName);
             });
@@ -198,7 +198,7 @@ namespace SystemBuilder
 
         public int ReplaceKeyString(string systemPath, string oldKey, string newKey)
         {
-            return DoStuff(systemPath, () =>
+            return Execute(systemPath, () =>
             {
                 _robInstallSystem.ReplaceKeystring(oldKey, newKey);
             });
@@ -206,7 +206,7 @@ namespace SystemBuilder
 
         public int ChangeBootServer(string programPath, string hostAddress, string loginName, string password)
         {
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 _robInstallController.ChangeBootServer(programPath, hostAddress, loginName, password);
             });
@@ -214,7 +214,7 @@ namespace SystemBuilder
 
         public int CheckFTPConnection(string hostName)
         {
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 _robInstallController.CheckFTPConnection(hostName);
             });
@@ -222,7 +222,7 @@ namespace SystemBuilder
 
         public int EstablishConnection(string hostName, string loginName, string password)
         {
-            return DoStuff(null, () =>
+            return Execute(null, () =>
             {
                 _robInstallController.EstablishConnection(hostName, loginName, password);
             });
@@ -234,7 +234,7 @@ namespace SystemBuilder
         /// loads that system first and sets the pool to its parent folder, e.g. C:\Systems\Sys1
         /// gives pool C:\Systems.
         /// </summary>
-        private int DoStuff(string systemPath, Action a)
+        private int Execute(string systemPath, Action a)
         {
             _keepAlive = true;
             try
