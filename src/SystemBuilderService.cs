@@ -109,14 +109,14 @@ namespace SystemBuilder
             int returnCode = Execute(null, () =>
             {
                 _robInstallMedia.InitMedia(robotWarePath);
-                ((IRobInstallMedia2)_robInstallMedia).GetRWProgramSignatureNr2(keyType, paint ? RobInstallOwner.isPaint : RobInstallOwner.isRobot, out string signatures, out uint count);
+                ((IRobInstallMedia2)_robInstallMedia).GetRWProgramSignatureNr2(keyType, paint ? RobInstallOwner.RobInstallOwnerShared : RobInstallOwner.RobInstallOwnerStandard, out string signatures, out uint count);
                 // Keeps the signature numbers n where 1 - n % 2 equals the numeric value of
                 // keyType, then takes the largest. For "3,4,7,10" with value 1 this picks 10. No
                 // match makes Last() throw, and a non-numeric entry makes Parse throw; both end up
                 // as a non-zero return code.
                 ushort last = signatures.Split(new char[] { ',' })
                     .Select(s => ushort.Parse(s)).Where(n => (1 - (n % 2)) == (int)keyType).OrderBy(n => n).Last();
-                _robInstallMedia.GetVCKey(last, paint ? RobInstallOwner.isPaint : RobInstallOwner.isRobot, out virtualKey);
+                _robInstallMedia.GetVCKey(last, paint ? RobInstallOwner.RobInstallOwnerShared : RobInstallOwner.RobInstallOwnerStandard, out virtualKey);
             });
             key = virtualKey;
             return returnCode;

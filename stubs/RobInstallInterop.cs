@@ -20,9 +20,7 @@ namespace RobotStudio.Services.RobApi.RobInstallInterop
     public enum RobInstallOwner
     {
         RobInstallOwnerStandard,
-        RobInstallOwnerShared,
-        isRobot = RobInstallOwnerStandard,
-        isPaint = RobInstallOwnerShared
+        RobInstallOwnerShared
     }
 
     /// <summary>The code names no member; the number is stored as it is given.</summary>
